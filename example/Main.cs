@@ -1,4 +1,4 @@
-// Plays Unity's part: starts Init, then makes the call a game button would for each line read.
+// Plays Unity's part: starts Init, then makes a game button's call for each line.
 using System;
 using ETModel;
 

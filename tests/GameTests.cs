@@ -36,7 +36,7 @@ public class GameTests
         Assert.Null(UI.Get<StartGamePanel>());
         Assert.Same(unit, Unit);
         Assert.NotNull(Game.UnitComponent.GetEntity<DiedAreaEt>());
-        Assert.Equal((2, 1), (Player.levelCfg.Id, Player.thislevelEventStats.timesTried));
+        Assert.Equal((2, 1, 0), (Player.levelCfg.Id, Player.thislevelEventStats.timesTried, Player.playerUnitDt.starCount));
         Assert.Equal(EGameProcess.Game, process.gameProcess);
 
         await process.GameEnd(false);
@@ -105,5 +105,7 @@ public class GameTests
         Assert.False(unit);
         Assert.True(Unit);
         Assert.Equal(EGameProcess.MainMenu, process.gameProcess);
+        await process.StartGame();
+        Assert.True(Game.Scene.GetComponent<AudioComponent>().TryGetAudioSource("MusicBg", out var music) && music.isPlaying);
     }
 }
