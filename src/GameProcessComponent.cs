@@ -128,7 +128,6 @@ namespace ETModel
             gameProcess = EGameProcess.MainMenu;
 
             var uiComp = Game.Scene.GetComponent<UIComponent>();
-            var ab = Game.AAComponent;
             //加载菜单界面
             await uiComp.Create<StartGamePanel>(EWindowLayer.Top);
 
