@@ -226,7 +226,7 @@ namespace ETModel
                     plunit.OnGameLose();
                 }
 
-                var stars =Mathf.FloorToInt( (float)pl.playerUnitDt.levelScore / (float)pl.playerUnitDt.propCount);
+                var stars =Mathf.FloorToInt( (float)pl.playerUnitDt.levelScore / pl.playerUnitDt.propCount);
                 stars = Mathf.Min(14, stars);
                 // Stars are floor(levelScore / propCount), capped at 14, and map to a percentage
                 // between 5 and 30. Example: 7 stars gives floor(5 + 25 * sqrt(0.5)) =
