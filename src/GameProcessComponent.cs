@@ -174,7 +174,7 @@ namespace ETModel
                 Game.DelegateComponent.FireAction("OnGameWin");
 
                 //Fackbook
-                if (Game.Scene.GetComponent<FaceBookComponent>(out var fbc))
+                if (Game.Scene.GetComponent<FaceBookComponent>(out _))
                 {
                     pl.LogLevelStatsEvent(EGameEnd.胜利);
                 }
@@ -216,7 +216,7 @@ namespace ETModel
             else
             {
                 //Facebook
-                if (Game.Scene.GetComponent<FaceBookComponent>(out var fbc))
+                if (Game.Scene.GetComponent<FaceBookComponent>(out _))
                 {
                     pl.LogLevelStatsEvent(EGameEnd.能量耗尽失败);
                 }
