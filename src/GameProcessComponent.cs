@@ -173,7 +173,7 @@ namespace ETModel
             {
                 Game.DelegateComponent.FireAction("OnGameWin");
 
-                //Fackbook
+                //Facebook
                 if (Game.Scene.GetComponent<FaceBookComponent>(out _))
                 {
                     pl.LogLevelStatsEvent(EGameEnd.胜利);
